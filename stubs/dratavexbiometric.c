@@ -349,3 +349,11 @@ int VSyncCapture(const char *name, int timeout, BioImage **image)
     **image = img;
     return 0;
 }
+
+/* ---- licence: the stand-in refuses every key and licence text ---- */
+
+int dratavexutil_installLicenseTextEx(const char *text, char **key) { (void)text; (void)key; return ERR_LICENSE; }
+int dratavexutil_makeLicenseRequest(const char *key, void **request) { (void)key; (void)request; return ERR_LICENSE; }
+int dratavexutil_installLicenseResponse(void *request, const char *response) { (void)request; (void)response; return ERR_LICENSE; }
+int dratavexutil_freeLicenseRequest(void **request) { (void)request; return 0; }
+int dratavexutil_getLicenseText(char **text) { (void)text; return ERR_LICENSE; }

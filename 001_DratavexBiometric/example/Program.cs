@@ -2,9 +2,12 @@
  * Example caller of Dratavex.Biometric: listens to the reader's events, captures a sample
  * synchronously and saves it, then loads a BMP file, converts it and saves it.
  *   mono Dratavex.Biometric.Example.exe [file.bmp]
+ * or opens the library's licence form with a key or licence text:
+ *   mono Dratavex.Biometric.Example.exe license KEY
  */
 using System;
 using System.Threading;
+using System.Windows.Forms;
 using Dratavex.Biometric;
 
 namespace Dratavex.Biometric.Example
@@ -29,6 +32,11 @@ namespace Dratavex.Biometric.Example
 
         static void Main(string[] args)
         {
+            if (args.Length == 2 && args[0] == "license")
+            {
+                Application.Run(new LicensingForm(args[1]));
+                return;
+            }
             Program listener = new Program();
             BiometricCapture.StartSDK(listener);
             listener.enumerated.WaitOne(5000);
