@@ -186,6 +186,56 @@ int VConvertImage(BioImage *in, BioImage **out)
     return ERR_FORMAT;
 }
 
+/* ---- templates ---- */
+
+/* A template: "DVT" and a version byte, then the mean grey of each cell of a GRID x GRID split of
+ * the image, stretched so the darkest cell is 0 and the brightest 255. */
+int VExtract(BioImage *in, unsigned char **tpt, int *size, int format)
+{
+    (void)format;
+    if (!in || !tpt || !size || !in->buffer) return ERR_PARAM;
+    BioImage raw = *in;
+    if (in->imageFormat == IMG_BITMAP) {
+        int code = bmp_decode(in->buffer, in->bufferSize, &raw);
+        if (code < 0) return code;
+    } else if (in->width <= 0 || in->height <= 0 || in->bufferSize < in->width * in->height) {
+        return ERR_FORMAT;
+    }
+    int w = raw.width, h = raw.height, cells[GRID * GRID], lo = 255, hi = 0;
+    for (int cy = 0; cy < GRID; cy++)
+        for (int cx = 0; cx < GRID; cx++) {
+            int x0 = cx * w / GRID, x1 = (cx + 1) * w / GRID, y0 = cy * h / GRID, y1 = (cy + 1) * h / GRID;
+            if (x1 <= x0) x1 = x0 + 1;
+            if (y1 <= y0) y1 = y0 + 1;
+            long sum = 0;
+            for (int y = y0; y < y1; y++)
+                for (int x = x0; x < x1; x++) sum += raw.buffer[(long)y * w + x];
+            int mean = sum / ((long)(x1 - x0) * (y1 - y0));
+            cells[cy * GRID + cx] = mean;
+            if (mean < lo) lo = mean;
+            if (mean > hi) hi = mean;
+        }
+    if (raw.buffer != in->buffer) free(raw.buffer);
+    unsigned char *t = malloc(TPT_SIZE);
+    memcpy(t, "DVT\1", 4);
+    for (int i = 0; i < GRID * GRID; i++)
+        t[4 + i] = hi > lo ? (cells[i] - lo) * 255 / (hi - lo) : 0;
+    *tpt = t;
+    *size = TPT_SIZE;
+    return 0;
+}
+
+/* Score 0..100: 100 less the mean difference of the two templates' cells (identical: 100). */
+int dratavexbio_match(const unsigned char *tpt1, int size1, const unsigned char *tpt2, int size2)
+{
+    if (!tpt1 || !tpt2 || size1 != TPT_SIZE || size2 != TPT_SIZE) return ERR_PARAM;
+    if (memcmp(tpt1, "DVT\1", 4) || memcmp(tpt2, "DVT\1", 4)) return ERR_FORMAT;
+    long diff = 0;
+    for (int i = 4; i < TPT_SIZE; i++) diff += abs(tpt1[i] - tpt2[i]);
+    int score = 100 - diff / (GRID * GRID);
+    return score > 0 ? score : 0;
+}
+
 /* ---- the folder reader ---- */
 
 static const char *reader_dir(void)
