@@ -48,6 +48,25 @@ public sealed class ReaderFolder : IDisposable
     }
 }
 
+/// <summary>Makes a new temporary directory the current one, and restores and deletes on Dispose.</summary>
+public sealed class TempWorkingDirectory : IDisposable
+{
+    public readonly string Dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+    readonly string previous = Environment.CurrentDirectory;
+
+    public TempWorkingDirectory()
+    {
+        Directory.CreateDirectory(Dir);
+        Environment.CurrentDirectory = Dir;
+    }
+
+    public void Dispose()
+    {
+        Environment.CurrentDirectory = previous;
+        Directory.Delete(Dir, true);
+    }
+}
+
 public class Recorder : ICaptureListener
 {
     public readonly List<string> Events = new List<string>();

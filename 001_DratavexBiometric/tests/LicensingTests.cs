@@ -8,11 +8,7 @@ public class LicensingTests
     [Fact]
     public void EveryKeyIsRefusedAndNoLicenceFileIsWritten()
     {
-        string previous = Environment.CurrentDirectory;
-        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Directory.CreateDirectory(dir);
-        Environment.CurrentDirectory = dir;
-        try
+        using (TempWorkingDirectory cwd = new TempWorkingDirectory())
         {
             using (LicensingForm form = new LicensingForm("ABCD-1234"))
             {
@@ -20,12 +16,7 @@ public class LicensingTests
                 Assert.Equal(-1, form.Licensing("LICENSE TEXT\nline 2"));
                 Assert.False(form.Licensed());
             }
-            Assert.False(File.Exists(Path.Combine(dir, "vrlic.lic")));
-        }
-        finally
-        {
-            Environment.CurrentDirectory = previous;
-            Directory.Delete(dir, true);
+            Assert.False(File.Exists(Path.Combine(cwd.Dir, "vrlic.lic")));
         }
     }
 }

@@ -11,11 +11,7 @@ public class DataBaseTests
     [Fact]
     public void PersonRoundTripsThroughCreateReadUpdateAndGetAll()
     {
-        string previous = Environment.CurrentDirectory;
-        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Directory.CreateDirectory(dir);
-        Environment.CurrentDirectory = dir;
-        try
+        using (new TempWorkingDirectory())
         {
             DataBase.Initialize();
             Person ana = new Person { Name = "Ana", Document = "123", BirthDate = new DateTime(1990, 5, 17), photo = new byte[] { 1, 2 } };
@@ -44,11 +40,6 @@ public class DataBaseTests
             Assert.Equal("Ana Maria", all[0].Name);
             Assert.Equal(new[] { 5 }, new List<int>(all[0].fingersTpt.Keys));
             Assert.Empty(all[1].fingersTpt);
-        }
-        finally
-        {
-            Environment.CurrentDirectory = previous;
-            Directory.Delete(dir, true);
         }
     }
 }

@@ -68,11 +68,8 @@ namespace Demo_DataBase
 		public bool IdentifyPerson(List<Person> personList, Person person)
 		{
 			foreach (byte[] tpt in person.fingersTpt.Values)
-			{
-				Person found = Identify(personList, tpt, person.Document);
-				if (found != null)
+				if (Identify(personList, tpt, person.Document) != null)
 					return true;
-			}
 			return false;
 		}
 
