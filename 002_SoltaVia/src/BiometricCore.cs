@@ -26,7 +26,7 @@ namespace Demo_DataBase
 			}
 			instance.popUp = new Window
 			{
-				Owner = owner,
+				Owner = owner.IsLoaded ? owner : null,
 				Content = SoltaVia.Properties.Resources.VR_PLACE_FINGER,
 				Width = 300,
 				Height = 120,
