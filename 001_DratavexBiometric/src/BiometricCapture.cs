@@ -108,13 +108,12 @@ namespace Dratavex.Biometric
             /// <returns>true if the object is the same, false otherwise.</returns>
             public override bool Equals(object obj)
             {
-                // Equality compares friendly names fetched from the native library on every call,
-                // while GetHashCode below uses the unique name.
+                // Equality compares unique names, the same name GetHashCode below uses.
                 if (!(obj is IBiometricCaptureDevice))
                     return false;
 
                 IBiometricCaptureDevice scanner = (IBiometricCaptureDevice)obj;
-                return this.GetName().Equals(scanner.GetName());
+                return this.GetUniqueName().Equals(scanner.GetUniqueName());
             }
 
             public string GetUniqueName()
@@ -163,10 +162,16 @@ namespace Dratavex.Biometric
                     throw new ArgumentNullException("BiometricCapture.listener");
 
                 // The name is copied into unmanaged ANSI memory for the native call and released
-                // afterwards.
+                // afterwards, also when the call fails.
                 IntPtr namePtr = Marshal.StringToHGlobalAnsi(_name);
-                BiometricException.CheckError(BiometricSdkApi.VStartReader(namePtr));
-                Marshal.FreeHGlobal(namePtr);
+                try
+                {
+                    BiometricException.CheckError(BiometricSdkApi.VStartReader(namePtr));
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(namePtr);
+                }
             }
 
             /// <summary>
@@ -180,8 +185,14 @@ namespace Dratavex.Biometric
                     throw new ArgumentNullException("BiometricCapture.listener");
 
                 IntPtr namePtr = Marshal.StringToHGlobalAnsi(_name);
-                BiometricException.CheckError(BiometricSdkApi.VStopReader(namePtr));
-                Marshal.FreeHGlobal(namePtr);
+                try
+                {
+                    BiometricException.CheckError(BiometricSdkApi.VStopReader(namePtr));
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(namePtr);
+                }
             }
 
             /// <summary>

@@ -245,6 +245,7 @@ namespace Dratavex.Biometric
 
 
             IntPtr dummyOut = new IntPtr();
+            Exception error = null;
             BiometricSdkApi.Native_BiometricImageInternal outTemp = new BiometricSdkApi.Native_BiometricImageInternal();
 
             try
@@ -258,9 +259,10 @@ namespace Dratavex.Biometric
             }
             catch (Exception)
             {
-                // If the output image cannot be prepared, the input copy is freed and the
-                // exception is rethrown, leaving the sample unchanged.
+                // If the output image cannot be prepared, the input copy and the native input image
+                // are freed and the exception is rethrown, leaving the sample unchanged.
                 Marshal.FreeHGlobal(inBuffer);
+                BiometricSdkApi.DestroyBiometricImage(ref dummyTemp);
                 throw;
             }
             try
@@ -282,11 +284,13 @@ namespace Dratavex.Biometric
             {
                 // On a failed conversion the original bytes are copied back (same length, since
                 // bufferSize was taken from buffer.Length) and the dimensions are restored. The
-                // format stays unchanged and no exception reaches the caller.
+                // format stays unchanged and the error reaches the caller once the native images
+                // are released.
                 Marshal.Copy(tempImg.buffer, this.buffer, 0, tempImg.bufferSize);
                 width = tempImg.width;
                 height = tempImg.height;
                 _resolution = tempImg.resolution;
+                error = c;
             }
 
 
@@ -302,6 +306,8 @@ namespace Dratavex.Biometric
             catch (Exception c)
             {
             }
+            if (error != null)
+                throw error;
 
 
 
@@ -316,6 +322,7 @@ namespace Dratavex.Biometric
             BiometricSample res = new BiometricSample((Bitmap)null, resolution);
 
             IntPtr dummy = new IntPtr();
+            IntPtr fileNamePtr = Marshal.StringToHGlobalAnsi(fileName);
             BiometricSdkApi.Native_BiometricImageInternal temp = null;
             try
             {
@@ -324,45 +331,58 @@ namespace Dratavex.Biometric
                 BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref dummy, ref temp));
 
                 // The float resolution is truncated to an integer for the native loader.
-                BiometricException.CheckError(BiometricSdkApi.VLoadFromFile(ref dummy, Marshal.StringToHGlobalAnsi(fileName), (int)resolution, ref temp));
+                BiometricException.CheckError(BiometricSdkApi.VLoadFromFile(ref dummy, fileNamePtr, (int)resolution, ref temp));
             }
             catch (Exception p)
             {
+                // A file that can't be loaded is reported to the caller, after the native image is
+                // released.
+                BiometricSdkApi.DestroyBiometricImage(ref dummy);
+                throw;
             }
-
-
-
-            res.height = temp.height;
-            res.width = temp.width;
-            res.format = temp.imageFormat;
-            res._biometricModality = temp.biometricModality;
-
-            res._scannerType = temp.scannerType;
-            res._channels = temp.channels;
-            res.buffer = new byte[temp.bufferSize];
-            // Copies the native pixel bytes into a managed array. The source pointer remains part
-            // of the native image released at the end.
-            Marshal.Copy(temp.buffer, res.buffer, 0, temp.bufferSize);
-            // Converting to BITMAP yields encoded image bytes that Image.FromStream can decode.
-            res.Convert(VImageFormat.BITMAP, Compression.DEFAULT);
-            using (MemoryStream ms = (new MemoryStream(res.buffer)))
+            finally
             {
-                
-                Bitmap bmp = (Bitmap)Image.FromStream(ms);
-               
-                // Copying into a new Bitmap detaches the result from the MemoryStream, which GDI+
-                // otherwise needs open for the image's whole lifetime.
-                res._bitmap = new Bitmap(bmp);
-                bmp.Dispose();
+                Marshal.FreeHGlobal(fileNamePtr);
             }
-            // Converts back so that buffer holds raw pixels while _bitmap holds the decoded image.
-            res.Convert(VImageFormat.RAW, Compression.DEFAULT);
+
+
             try
             {
-                BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref dummy));
+                res.height = temp.height;
+                res.width = temp.width;
+                res.format = temp.imageFormat;
+                res._biometricModality = temp.biometricModality;
+
+                res._scannerType = temp.scannerType;
+                res._channels = temp.channels;
+                res.buffer = new byte[temp.bufferSize];
+                // Copies the native pixel bytes into a managed array. The source pointer remains part
+                // of the native image released at the end.
+                Marshal.Copy(temp.buffer, res.buffer, 0, temp.bufferSize);
+                // Converting to BITMAP yields encoded image bytes that Image.FromStream can decode.
+                res.Convert(VImageFormat.BITMAP, Compression.DEFAULT);
+                using (MemoryStream ms = (new MemoryStream(res.buffer)))
+                {
+                    
+                    Bitmap bmp = (Bitmap)Image.FromStream(ms);
+                   
+                    // Copying into a new Bitmap detaches the result from the MemoryStream, which GDI+
+                    // otherwise needs open for the image's whole lifetime.
+                    res._bitmap = new Bitmap(bmp);
+                    bmp.Dispose();
+                }
+                // Converts back so that buffer holds raw pixels while _bitmap holds the decoded image.
+                res.Convert(VImageFormat.RAW, Compression.DEFAULT);
             }
-            catch (Exception f)
+            finally
             {
+                try
+                {
+                    BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref dummy));
+                }
+                catch (Exception f)
+                {
+                }
             }
             return res;
         }
@@ -372,7 +392,7 @@ namespace Dratavex.Biometric
         public void SaveToFile(string fileName, VImageFormat format)
         {
             // Converts the sample in place, so it keeps the requested format afterwards. If the
-            // conversion fails, the original bytes are written unchanged.
+            // conversion fails, its error is thrown and nothing is written.
             Convert(format);
 
             System.IO.File.WriteAllBytes(fileName, buffer);

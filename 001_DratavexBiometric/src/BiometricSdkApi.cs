@@ -325,8 +325,12 @@ namespace Dratavex.Biometric
                 if (code == -20)
                     code = 0;
             }
-            catch (Exception)
+            finally
             {
+                // The input copy and its ISO block are released whether or not the call succeeded;
+                // an exception from the call reaches the caller.
+                Marshal.FreeHGlobal(_in);
+                Marshal.FreeHGlobal(_inTemp.isoParam);
             }
             _outTemp = new Native_BiometricImageInternal();
             // Reads from _outPtr as it stands after the call, in case the native function replaced
@@ -351,6 +355,10 @@ namespace Dratavex.Biometric
             }
             catch (Exception)
             {
+                // Only an image that the native side refused is reported by its code; any other
+                // error, such as a missing library, reaches the caller.
+                if (code >= 0)
+                    throw;
             }
             if (code < 0) return code;
             return code;
@@ -404,8 +412,10 @@ namespace Dratavex.Biometric
                 code = VExtract(_img, ref TptBuffer, ref TptSize, in_tpt_format);
                 
             }
-            catch (Exception )
+            finally
             {
+                Marshal.FreeHGlobal(_img.isoParam);
+                Marshal.FreeHGlobal(_img.buffer);
             }
             return code;
         }
@@ -427,6 +437,7 @@ namespace Dratavex.Biometric
             }
             catch (Exception)
             {
+                throw;
             }
             if (code < 0) return code;
           
@@ -581,6 +592,8 @@ namespace Dratavex.Biometric
                 }
 
             }
+            // The libraries are loaded by plain file name, so the folder stays empty and is removed.
+            Directory.Delete(tempFile);
             /** Iterate over functions for loading */
             FieldInfo nativeFunctionPointer;
             // GetFields() with no arguments returns only public fields. The delegate fields must

@@ -49,12 +49,17 @@ public class SampleFileTests
             sample.Convert(VImageFormat.RAW);
             Assert.Equal(folder.Grey[0], sample.buffer);
             Assert.Equal(197, sample.GetResolution());
+
+            sample.format = VImageFormat.BITMAP;
+            string raw = Path.Combine(folder.Dir, "saved.raw");
+            Assert.Throws<BiometricException>(() => sample.SaveToFile(raw, VImageFormat.RAW));
+            Assert.False(File.Exists(raw));
         }
     }
 
     [Fact]
     public void LoadingAMissingFileFails()
     {
-        Assert.ThrowsAny<Exception>(() => BiometricSample.LoadFromFileToRaw(Path.Combine(Path.GetTempPath(), "no-such-file.bmp"), 197));
+        Assert.Throws<BiometricException>(() => BiometricSample.LoadFromFileToRaw(Path.Combine(Path.GetTempPath(), "no-such-file.bmp"), 197));
     }
 }
