@@ -110,7 +110,7 @@ namespace SoltaVia
 				return;
 			}
 
-            person.BirthDate = this.dpBirth.DisplayDate;
+            person.BirthDate = this.dpBirth.SelectedDate ?? this.dpBirth.DisplayDate;
 			person.photo = Util.Image2ByteArray(imgPerson.Source as BitmapImage);
 			if (person.photo == null)
 			{
@@ -135,6 +135,11 @@ namespace SoltaVia
                 if (!this.bioCore.IdentifyPerson(personList, person) &&
                     !this.bioCore.DuplicateFingers(person))
 					DataBase.CreatePerson(person);
+                else
+                {
+                    MessageBox.Show(Properties.Resources.VR_DUPLICATE_FINGERS);
+                    return;
+                }
 			}
 
 			this.Close();
@@ -183,7 +188,8 @@ namespace SoltaVia
                             }
                         }
 
-						videoDevice.DesiredFrameSize = videoCapabilities[resIndex].FrameSize;
+						if (resIndex != -1)
+							videoDevice.DesiredFrameSize = videoCapabilities[resIndex].FrameSize;
 						//Add handler for frame capture
 						videoDevice.NewFrame += new NewFrameEventHandler(videoDevice_Frame);
 					}
@@ -200,7 +206,8 @@ namespace SoltaVia
                             }
                         }
 						videoDevice.ProvideSnapshots = true;
-						videoDevice.DesiredSnapshotSize = snapshotCapabilities[resIndex].FrameSize;
+						if (resIndex != -1)
+							videoDevice.DesiredSnapshotSize = snapshotCapabilities[resIndex].FrameSize;
 						//Add handler for snapshot capture
 						videoDevice.SnapshotFrame += new NewFrameEventHandler(videoDevice_SnapshotFrame);
 					}
@@ -394,16 +401,19 @@ namespace SoltaVia
             }
             ImageConverter converter = new ImageConverter();
             this.person.photo = (byte[])converter.ConvertTo(dstImage, typeof(byte[]));
+            bit.Dispose();
+            dstImage.Dispose();
 
 
 			this.Dispatcher.BeginInvoke(
 				new Action(() =>
 				{
+					this.imgPerson.Source = Util.ByteArray2Image(this.person.photo);
 					this.btChangePic.Content = "Change picture";
+					this.btChangePic.Click -= new RoutedEventHandler(clk_CancelPic);
+					this.btChangePic.Click += new RoutedEventHandler(clk_ChangePic);
 				})
 			);
-			this.btChangePic.Click -= new RoutedEventHandler(clk_CancelPic);
-			this.btChangePic.Click += new RoutedEventHandler(clk_ChangePic);
 			isCapturing = false;
 		}
 
@@ -432,6 +442,8 @@ namespace SoltaVia
                 }
                 ImageConverter converter = new ImageConverter();
                 var img = Util.ByteArray2Image((byte[])converter.ConvertTo(dstImage, typeof(byte[])));
+                bit.Dispose();
+                dstImage.Dispose();
 
 				this.Dispatcher.BeginInvoke(
 					new Action(() =>
@@ -460,6 +472,8 @@ namespace SoltaVia
 				this.srcPlayer.SignalToStop();
 				this.srcPlayer.WaitForStop();
 				this.srcPlayer.VideoSource = null;
+				// The next change of picture enumerates the cameras again and restarts the player.
+				this.videoDevices = null;
 			}
 			this.btTakePic.IsEnabled = false;
 			this.btTakePic.Visibility = Visibility.Hidden;
