@@ -280,14 +280,6 @@ namespace Dratavex.Biometric
         }
 
         /// <summary>
-        /// Listener methods are invoked through one of these three shapes: no arguments, scanner
-        /// only, or scanner plus sample.
-        /// </summary>
-        private delegate void SimpleEventDelegate();
-        private delegate void SimpleCaptureEventDelegate(IBiometricCaptureDevice scanner);
-        private delegate void ImageCaptureEventDelegate(IBiometricCaptureDevice scanner, BiometricSample image);
-
-        /// <summary>
         /// Listener assigned to sdk event notification.
         /// </summary>
 		private static ICaptureListener listener = null;
@@ -332,7 +324,7 @@ namespace Dratavex.Biometric
                 // Resolution is multiplied by 2.54 here, and callers divide HorizontalResolution
                 // by 2.54. The sample therefore gets back about the native value: 200 becomes 508
                 // here and 200 again in the caller.
-                map.SetResolution(imageStruct.resolution * 2.54F, imageStruct.resolution * 2.54F);
+                map.SetResolution(imageStruct.resolution * BiometricSample.CentimeterToInches, imageStruct.resolution * BiometricSample.CentimeterToInches);
 
                 // Go thru imagebuffer and fill bitmap
                 for (int j = 0, i = 0; j < map.Height; j++)
@@ -375,7 +367,7 @@ namespace Dratavex.Biometric
             BiometricException.CheckError(BiometricSdkApi.VListDevices(ref devicesPtr, ref deviceCount));
 
             // Marshal devices
-            MarshalUnmananagedStrArray2ManagedStrArray(devicesPtr, deviceCount,
+            MarshalUnmanagedStrArray2ManagedStrArray(devicesPtr, deviceCount,
                                                         out devices);
 
             // Check if we have atleast one device
@@ -403,7 +395,7 @@ namespace Dratavex.Biometric
             Bitmap bmp = NativeBiometricImageToBitmap(biometricImage, out biometricType, out scannerType);
             Marshal.FreeHGlobal(biometricImage);
             // Dividing by 2.54 undoes the scaling applied by SetResolution.
-            return new BiometricSample(bmp, bmp.HorizontalResolution / 2.54f, biometricType, scannerType);
+            return new BiometricSample(bmp, bmp.HorizontalResolution / BiometricSample.CentimeterToInches, biometricType, scannerType);
         }
 
         /// <summary>
@@ -460,67 +452,59 @@ namespace Dratavex.Biometric
                 IBiometricCaptureDevice scanner = BiometricScannerImpl.GetScannerByUniqueName(
                                                 Marshal.PtrToStringAnsi(readerName), userData);
 
-                // Output arguments and bitmap.
+                // Output arguments and sample.
                 BiometricModality biometricType;
                 BiometricDeviceType scannerType;
                 // A sample is built only when the event carries an image pointer. Otherwise
                 // ImageFrame and SampleAcquired listeners receive null. When a sample is built,
                 // every callback for this event shares it.
-                BiometricSample bitmap = null;
+                BiometricSample sample = null;
 
                 // Gather the biometric image.
                 if (nativeBiometricImage != IntPtr.Zero)
                 {
-                    Bitmap aimg = NativeBiometricImageToBitmap(nativeBiometricImage, out biometricType, out scannerType);
-                    bitmap = new BiometricSample(aimg, aimg.HorizontalResolution / 2.54f, biometricType, scannerType);
+                    Bitmap bmp = NativeBiometricImageToBitmap(nativeBiometricImage, out biometricType, out scannerType);
+                    sample = new BiometricSample(bmp, bmp.HorizontalResolution / BiometricSample.CentimeterToInches, biometricType, scannerType);
                 }
 
                 // Notify the listener as many time as needed.
-                foreach (int evt in Enum.GetValues(typeof(CaptureEventType)))
+                foreach (CaptureEventType evt in Enum.GetValues(typeof(CaptureEventType)))
                 {
                     // Enum.GetValues returns members in ascending order, so bits are handled from
                     // 0x01 upward. An eventType of 0x28 calls OnBiometricFeatureDetected (0x08)
                     // and then OnSampleAcquired (0x20).
-                    if ((eventType & evt) != 0)
+                    if ((eventType & (int)evt) != 0)
                     {
-                        // The cases use the raw numbers of CaptureEventType, so a new member needs
-                        // a matching case here to reach the listener.
+                        // A new member of CaptureEventType needs a matching case here to reach the
+                        // listener.
                         switch (evt)
                         {
-                            case 0x02: // DevicePlug
-                                SimpleCaptureEventDelegate o = new SimpleCaptureEventDelegate(listener.OnPlug);
-                                o(scanner);  
+                            case CaptureEventType.DevicePlug:
+                                listener.OnPlug(scanner);
                                 break;
-                            case 0x01: // DeviceUnplug
-                                SimpleCaptureEventDelegate o1 = new SimpleCaptureEventDelegate(listener.OnUnplug);
-                                o1(scanner);
+                            case CaptureEventType.DeviceUnplug:
+                                listener.OnUnplug(scanner);
                                 break;
-                            case 0x08: // BiometricFeatureDetected
-                                SimpleCaptureEventDelegate o2 = new SimpleCaptureEventDelegate(listener.OnBiometricFeatureDetected);
-                                o2(scanner);
+                            case CaptureEventType.BiometricFeatureDetected:
+                                listener.OnBiometricFeatureDetected(scanner);
                                 break;
-                            case 0x04: // BiometricFeatureLost
-                                SimpleCaptureEventDelegate o3 = new SimpleCaptureEventDelegate(listener.OnBiometricFeatureLost);
-                                o3(scanner);
+                            case CaptureEventType.BiometricFeatureLost:
+                                listener.OnBiometricFeatureLost(scanner);
                                 break;
-                            case 0x10: // ImageFrame
-                                ImageCaptureEventDelegate o4 = new ImageCaptureEventDelegate(listener.OnImageFrame);
-                                o4(scanner, bitmap);
+                            case CaptureEventType.ImageFrame:
+                                listener.OnImageFrame(scanner, sample);
                                 break;
-                            case 0x20: // SampleAcquired
-                                ImageCaptureEventDelegate o5 = new ImageCaptureEventDelegate(listener.OnSampleAcquired);                               
-                                o5(scanner, bitmap);
+                            case CaptureEventType.SampleAcquired:
+                                listener.OnSampleAcquired(scanner, sample);
                                 break;
-                            case 0x40: // RequestUserRemoval
-                                SimpleCaptureEventDelegate o6 = new SimpleCaptureEventDelegate(listener.OnRequestUserRemoval);
-                                o6(scanner);
+                            case CaptureEventType.RequestUserRemoval:
+                                listener.OnRequestUserRemoval(scanner);
                                 break;
 
-                            case 0x80: // AllDeviceEnumarated
+                            case CaptureEventType.AllDevicesEnumerated:
                                 // OnAllDevicesEnumerated takes no scanner, although the scanner
                                 // lookup by readerName has already run for this event.
-                                SimpleEventDelegate o7 = new SimpleEventDelegate(listener.OnAllDevicesEnumerated);
-                                o7();
+                                listener.OnAllDevicesEnumerated();
                                 break;                                
                         }
                     }
@@ -558,7 +542,7 @@ namespace Dratavex.Biometric
         /// string. The pointers are copied first, then each string is copied into the managed
         /// array; nothing is freed here.
         /// </summary>
-        private static void MarshalUnmananagedStrArray2ManagedStrArray(IntPtr pUnmanagedStringArray, int StringCount,
+        private static void MarshalUnmanagedStrArray2ManagedStrArray(IntPtr pUnmanagedStringArray, int StringCount,
                                                            out string[] ManagedStringArray)
         {
             IntPtr[] pIntPtrArray = new IntPtr[StringCount];

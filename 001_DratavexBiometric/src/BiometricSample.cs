@@ -30,7 +30,7 @@ namespace Dratavex.Biometric
         /// Multiplies pixels per centimetre by 2.54 to give the pixels per inch that
         /// Bitmap.SetResolution expects. For example, 197 px/cm becomes 500.38 dpi.
         /// </summary>
-        private const float CentimeterToInches = 2.54f;
+        internal const float CentimeterToInches = 2.54f;
 
 
         private BiometricModality _biometricModality;
