@@ -194,13 +194,13 @@ namespace Dratavex.Biometric
         [StructLayout(LayoutKind.Sequential)]
         public class Native_IsoParameters
         {
-            public Int32 compressioMode;
-            public Int32 inpressionType;
+            public Int32 compressionMode;
+            public Int32 impressionType;
             public Int32 fingerPosition;
 
             public Native_IsoParameters()
             {
-                compressioMode = inpressionType = fingerPosition = 0;
+                compressionMode = impressionType = fingerPosition = 0;
             }
         }
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -275,27 +275,13 @@ namespace Dratavex.Biometric
         /// block is read back into the same _imgTemp object, so the caller's instance receives the
         /// width, height, format and buffer pointer. The native result code is returned as is.
         /// </summary>
-        public static int VLoadFromFile(ref IntPtr _out, IntPtr _fileName, int _resulotion,ref Native_BiometricImageInternal _imgTemp)
+        public static int VLoadFromFile(ref IntPtr _out, IntPtr _fileName, int _resolution,ref Native_BiometricImageInternal _imgTemp)
         {
             Marshal.StructureToPtr(_imgTemp, _out, true);
-            int code = (VLoadImageFromFile(_fileName,_resulotion, ref _out));
+            int code = (VLoadImageFromFile(_fileName,_resolution, ref _out));
             // Reads from _out after the call, which is the new block if the native function
             // replaced the pointer through ref.
             Marshal.PtrToStructure(_out, _imgTemp);
-            Native_BiometricImageInternal _img = new Native_BiometricImageInternal();
-            _img.biometricModality = _imgTemp.biometricModality;
-            _img.buffer = _imgTemp.buffer;
-            _img.bufferSize = _imgTemp.bufferSize;
-            _img.channels = _imgTemp.channels;
-            _img.compressionRate = _imgTemp.compressionRate;
-            _img.fingerQuality = _imgTemp.fingerQuality;
-            _img.height = _imgTemp.height;
-            _img.imageFormat = _imgTemp.imageFormat;
-            _img.isoParam = _imgTemp.isoParam;
-            _img.reserved = _imgTemp.reserved;
-            _img.resolution = _imgTemp.resolution;
-            _img.scannerType = _imgTemp.scannerType;
-            _img.width = _imgTemp.width;
             return code;
         }
         /// <summary>
@@ -360,7 +346,6 @@ namespace Dratavex.Biometric
                 if (code >= 0)
                     throw;
             }
-            if (code < 0) return code;
             return code;
         }
         public static int DestroyBiometricImage(ref IntPtr _inImage)
@@ -375,7 +360,6 @@ namespace Dratavex.Biometric
             catch (Exception)
             {
             }
-            if (code < 0) return code;
             return code;
         }
         /// <summary>
@@ -430,15 +414,7 @@ namespace Dratavex.Biometric
 
             _inPtr = Marshal.AllocHGlobal(Marshal.SizeOf(_image));
             Marshal.StructureToPtr(_image, _inPtr, true);
-            int code = 0;
-            try
-            {
-                code = VMergeImage(_context, ref _inPtr);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            int code = VMergeImage(_context, ref _inPtr);
             if (code < 0) return code;
           
                 _image = new Native_BiometricImageInternal();
@@ -469,7 +445,7 @@ namespace Dratavex.Biometric
         [DllImport("kernel32.dll", EntryPoint = "LoadLibrary")]
         private static extern IntPtr LoadLibrary(string lpFileName);
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress")]
-        private static extern IntPtr GetProcAddress(IntPtr module, string lpFileName);
+        private static extern IntPtr GetProcAddress(IntPtr module, string procName);
 
         /// <summary>
         /// Uses dlopen on Unix-like platforms and LoadLibrary on Windows. Both return a zero handle
@@ -520,8 +496,6 @@ namespace Dratavex.Biometric
 
         private static String extract(String folder, String file)
         {
-            String target = Path.Combine(folder, file);
-
             return file;
         }
         /// <summary>
@@ -530,16 +504,14 @@ namespace Dratavex.Biometric
         /// </summary>
         private static IntPtr extractAndLoad(String folder, String file)
         {
-            IntPtr res = loadDLL(extract(folder, file));
-            return res;
+            return loadDLL(extract(folder, file));
         }
         /// <summary>
         /// Writes the embedded bytes first, then loads from the written path.
         /// </summary>
         private static IntPtr extractAndLoad(String folder, String file, byte[] data)
         {
-            IntPtr res = loadDLL(extract(folder, file, data));
-            return res;
+            return loadDLL(extract(folder, file, data));
         }
 
         /// <summary>
@@ -595,26 +567,26 @@ namespace Dratavex.Biometric
             // The libraries are loaded by plain file name, so the folder stays empty and is removed.
             Directory.Delete(tempFile);
             /** Iterate over functions for loading */
-            FieldInfo nativeFunctionPointer;
+            FieldInfo field;
             // GetFields() with no arguments returns only public fields. The delegate fields must
             // stay public, and static because SetValue is called with a null target, or they are
             // never bound.
             FieldInfo[] fields = typeof(BiometricSdkApi).GetFields();
             for (int i = 0; i < fields.Length; i++)
             {
-                nativeFunctionPointer = fields[i];
+                field = fields[i];
 
                 // The prefix only selects which fields to bind. The full field name is used as the
                 // symbol name.
-                if (nativeFunctionPointer.Name.StartsWith("dratavex"))
+                if (field.Name.StartsWith("dratavex"))
                 {
-                    IntPtr native_method = loadMethod(VBio, nativeFunctionPointer.Name);
+                    IntPtr native_method = loadMethod(VBio, field.Name);
                     // A missing export leaves the field null without raising an error.
                     if (native_method != IntPtr.Zero)
                     {
                         // Builds a delegate of the field's own type. The calling convention comes
                         // from the UnmanagedFunctionPointer attribute on that delegate type.
-                        nativeFunctionPointer.SetValue(null, Marshal.GetDelegateForFunctionPointer(native_method, nativeFunctionPointer.FieldType));
+                        field.SetValue(null, Marshal.GetDelegateForFunctionPointer(native_method, field.FieldType));
                     }
                 }
             }
