@@ -172,11 +172,11 @@ namespace Dratavex.Biometric
             if (_channels == 1)
             {
                 int count = 0;
-                for (int height = 0; height < _bitmap.Height; height++)
+                for (int y = 0; y < _bitmap.Height; y++)
                 {
-                    for (int width = 0; width < _bitmap.Width; width++)
+                    for (int x = 0; x < _bitmap.Width; x++)
                     {
-                        Color c = _bitmap.GetPixel(width, height);
+                        Color c = _bitmap.GetPixel(x, y);
                         // Grey is the integer mean of the three colour components. For example,
                         // (200, 100, 50) gives 350 / 3 = 116, stored at index y × Width + x.
                         byte val = (byte)((c.R + c.G + c.B) / 3);
@@ -215,16 +215,16 @@ namespace Dratavex.Biometric
         {
             // Same source and target format returns at once, without any native call.
             if (this.format == outFormat) return;
-            IntPtr dummyTemp = new IntPtr();
+            IntPtr inImagePtr = new IntPtr();
             BiometricSdkApi.Native_BiometricImageInternal tempImg = new BiometricSdkApi.Native_BiometricImageInternal();
 
             try
             {
                 // A failure here is ignored, and tempImg keeps the fresh managed object created
                 // above.
-                BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref dummyTemp, ref tempImg));
+                BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref inImagePtr, ref tempImg));
             }
-            catch (Exception x)
+            catch (Exception)
             {
                 //COntinue
             }
@@ -244,16 +244,16 @@ namespace Dratavex.Biometric
             tempImg.buffer = inBuffer;
 
 
-            IntPtr dummyOut = new IntPtr();
+            IntPtr outImagePtr = new IntPtr();
             Exception error = null;
             BiometricSdkApi.Native_BiometricImageInternal outTemp = new BiometricSdkApi.Native_BiometricImageInternal();
 
             try
             {
-                BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref dummyOut, ref outTemp));
+                BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref outImagePtr, ref outTemp));
 
                
-                // Only the target format is set on the output. VConvert writes it into dummyOut
+                // Only the target format is set on the output. VConvert writes it into outImagePtr
                 // before the native call.
                 outTemp.imageFormat = outFormat;
             }
@@ -262,12 +262,12 @@ namespace Dratavex.Biometric
                 // If the output image cannot be prepared, the input copy and the native input image
                 // are freed and the exception is rethrown, leaving the sample unchanged.
                 Marshal.FreeHGlobal(inBuffer);
-                BiometricSdkApi.DestroyBiometricImage(ref dummyTemp);
+                BiometricSdkApi.DestroyBiometricImage(ref inImagePtr);
                 throw;
             }
             try
             {
-                int code = (BiometricSdkApi.VConvert(ref tempImg, ref outTemp, ref dummyOut, null));
+                int code = (BiometricSdkApi.VConvert(ref tempImg, ref outTemp, ref outImagePtr, null));
                 BiometricException.CheckError(code);
                 format = outFormat;
 
@@ -280,7 +280,7 @@ namespace Dratavex.Biometric
                 _resolution = outTemp.resolution;
 
             }
-            catch (Exception c)
+            catch (Exception ex)
             {
                 // On a failed conversion the original bytes are copied back (same length, since
                 // bufferSize was taken from buffer.Length) and the dimensions are restored. The
@@ -290,7 +290,7 @@ namespace Dratavex.Biometric
                 width = tempImg.width;
                 height = tempImg.height;
                 _resolution = tempImg.resolution;
-                error = c;
+                error = ex;
             }
 
 
@@ -299,11 +299,11 @@ namespace Dratavex.Biometric
             try
             {
                 // Both native image blocks are released, and errors from that step are ignored.
-                BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref dummyTemp));
-                BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref dummyOut));
+                BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref inImagePtr));
+                BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref outImagePtr));
 
             }
-            catch (Exception c)
+            catch (Exception)
             {
             }
             if (error != null)
@@ -319,25 +319,25 @@ namespace Dratavex.Biometric
         /// <returns>Uncompressed biometric sample</returns>
         public static BiometricSample LoadFromFileToRaw(string fileName, float resolution)
         {
-            BiometricSample res = new BiometricSample((Bitmap)null, resolution);
+            BiometricSample res = new BiometricSample(null, resolution);
 
-            IntPtr dummy = new IntPtr();
+            IntPtr imagePtr = new IntPtr();
             IntPtr fileNamePtr = Marshal.StringToHGlobalAnsi(fileName);
             BiometricSdkApi.Native_BiometricImageInternal temp = null;
             try
             {
                 // temp starts as null; InitializeBiometricImage replaces it with a new object
                 // filled from the native block.
-                BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref dummy, ref temp));
+                BiometricException.CheckError(BiometricSdkApi.InitializeBiometricImage(ref imagePtr, ref temp));
 
                 // The float resolution is truncated to an integer for the native loader.
-                BiometricException.CheckError(BiometricSdkApi.VLoadFromFile(ref dummy, fileNamePtr, (int)resolution, ref temp));
+                BiometricException.CheckError(BiometricSdkApi.VLoadFromFile(ref imagePtr, fileNamePtr, (int)resolution, ref temp));
             }
-            catch (Exception p)
+            catch (Exception)
             {
                 // A file that can't be loaded is reported to the caller, after the native image is
                 // released.
-                BiometricSdkApi.DestroyBiometricImage(ref dummy);
+                BiometricSdkApi.DestroyBiometricImage(ref imagePtr);
                 throw;
             }
             finally
@@ -378,9 +378,9 @@ namespace Dratavex.Biometric
             {
                 try
                 {
-                    BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref dummy));
+                    BiometricException.CheckError(BiometricSdkApi.DestroyBiometricImage(ref imagePtr));
                 }
-                catch (Exception f)
+                catch (Exception)
                 {
                 }
             }
