@@ -4,5 +4,5 @@ set -e
 cd "$(dirname "$0")"
 dotnet build Dratavex.sln -c Release
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-out=001_DratavexBiometric/tests/bin/Release/net48
+out=Dratavex.Biometric.Tests/bin/Release/net48
 LD_LIBRARY_PATH="$PWD/$out" xvfb-run -a mono "$runner" "$out/Dratavex.Biometric.Tests.dll"

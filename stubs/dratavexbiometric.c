@@ -5,7 +5,7 @@
  * and the reader is a folder of BMP files named by the DRATAVEX_READER_DIR environment variable
  * (no variable or no folder: no reader). Templates are 16x16 grids of block means and a match
  * score compares two of them. Every licence function refuses.
- * Built by 001_DratavexBiometric/src/Dratavex.Biometric.csproj with gcc.
+ * Built by Dratavex.Biometric/Dratavex.Biometric.csproj with gcc.
  */
 #include <ctype.h>
 #include <dirent.h>
